@@ -1,19 +1,10 @@
 using System;
-using ElvaTia.Settings;
 using System.Diagnostics.Eventing.Reader;
 
 namespace ElvaTia
 {
     #region Enums
 
-    /// <summary>
-    /// All three device events share one signature, so a single method taking DeviceChangedArgs can
-    /// be subscribed to added, changed and removed alike.
-    /// </summary>
-    public delegate void DeviceAddedHandler(DeviceChangedArgs args);
-    public delegate void DeviceChangedHandler(DeviceChangedArgs args);
-    public delegate void DeviceRemovedHandler(DeviceChangedArgs args);
-    
     /// <summary>
     /// This enumerate device for outlook
     /// </summary>
