@@ -76,7 +76,7 @@ namespace ElvaTia
                     {
                         result = mSession.OutlookVersion;
                         Logger.Instance.RecordMessage(String.Format("Outlook version: {0}", result), Log.MessageType.Informational);
-                        Marshal.ReleaseComObject(mSession);
+                        releaseComObject(mSession);
                     }
                     else
                     {
@@ -302,7 +302,7 @@ namespace ElvaTia
                     }
 
                     _rdoSession.Logoff();
-                    Marshal.ReleaseComObject(_rdoSession);
+                    releaseComObject(_rdoSession);
                 }
 
                 Logger.Instance.RecordMessage("** Outlook Sync Finished **", Log.MessageType.Informational);
@@ -310,6 +310,18 @@ namespace ElvaTia
                 // Released inside the lock, whether or not the sync succeeded, so a device sync
                 // isn't blocked by a failed run.
                 syncLocked = false;
+            }
+        }
+
+        /// <summary>
+        /// Releases an Outlook object. Only COM objects are released, because Mono's
+        /// ReleaseComObject throws for any other object.
+        /// </summary>
+        private static void releaseComObject(object outlookObject)
+        {
+            if (Marshal.IsComObject(outlookObject))
+            {
+                Marshal.ReleaseComObject(outlookObject);
             }
         }
 
@@ -447,7 +459,7 @@ namespace ElvaTia
                                     outlookFolders.Remove(outlookFolder.EntryID);
                                 }
                                 outlookFolder.Delete();
-                                Marshal.ReleaseComObject(outlookFolder);
+                                releaseComObject(outlookFolder);
                                 outlookFolderCount--;
                                 folderRemovedFromOutlookCount++;
                                 //leave todoDeletedFoldersCount untouched
@@ -529,7 +541,7 @@ namespace ElvaTia
             // Releases every folder in the map, including the root and any folders added above.
             foreach (RDOFolder rootFolderValue in outlookFolders.Values)
             {
-                Marshal.ReleaseComObject(rootFolderValue);
+                releaseComObject(rootFolderValue);
             }
 
             {
@@ -665,8 +677,8 @@ namespace ElvaTia
                         }
                     }
 
-                    Marshal.ReleaseComObject(rdoTask);
-                    Marshal.ReleaseComObject(calItems);
+                    releaseComObject(rdoTask);
+                    releaseComObject(calItems);
                 }
             }
             todoTasksOutlookIndex.Clear();
@@ -802,7 +814,7 @@ namespace ElvaTia
                                 aTask.outlookId = null;
                                 TodoDBManager.Instance.updateTask(aTask, ModId.Outlook, true);
 
-                                Marshal.ReleaseComObject(rdoTask);
+                                releaseComObject(rdoTask);
 
                                 outlookTaskCount--;
                                 taskRemovedFromOutlookCount++;
@@ -829,7 +841,7 @@ namespace ElvaTia
                                     updateRDOTaskWithTask(rdoTask, aTask);
                                     taskUpdatedInOutlookCount++;
                                 }
-                                Marshal.ReleaseComObject(rdoTask);
+                                releaseComObject(rdoTask);
                             }
                         }
                         catch (Exception e)
@@ -842,7 +854,7 @@ namespace ElvaTia
 
             foreach (RDOFolder aRDOFolder in outlookFolders.Values)
             {
-                Marshal.ReleaseComObject(aRDOFolder);
+                releaseComObject(aRDOFolder);
             }
 
             Logger.Instance.RecordMessage(String.Format(
@@ -998,7 +1010,7 @@ namespace ElvaTia
             {
                 RDORecurrencePattern pattern = rdoTask.GetRecurrencePattern();
                 setTaskRecurrenceWithRDOTaskRecurrence(aTask, pattern);
-                Marshal.ReleaseComObject(pattern);
+                releaseComObject(pattern);
             }
             else
             {
@@ -1058,7 +1070,7 @@ namespace ElvaTia
                 aTask.todoList = inboxList.identifier;
             }
          
-            Marshal.ReleaseComObject(rdoFolder);
+            releaseComObject(rdoFolder);
 
             if (updateTask)
             {
@@ -1160,7 +1172,7 @@ namespace ElvaTia
                     Logger.Instance.RecordMessage("Recurrence was not set on Outlook task", Log.MessageType.Warning);
                 }
 
-                Marshal.ReleaseComObject(pattern);
+                releaseComObject(pattern);
             }
 
             Notification notification = TodoDBManager.Instance.firstNotificationForTaskIdentifier(aTask.identifier);
@@ -1188,7 +1200,7 @@ namespace ElvaTia
             TodoList todoList = TodoDBManager.Instance.listForIdentifier(aTask.todoList);
             RDOFolder taskParent = (RDOFolder)item.Parent;
             string taskParentId = taskParent.EntryID;
-            Marshal.ReleaseComObject(taskParent);
+            releaseComObject(taskParent);
 
             // Inbox tasks belong in the default tasks folder, and a task in any other list belongs
             // in that list's folder. If the list's folder can't be opened, the item stays where it
@@ -1202,7 +1214,7 @@ namespace ElvaTia
                     RDOTaskItem newTask = (RDOTaskItem)item.Move(defaultFolder);
                     newOutlookId = newTask.EntryID;
                 }
-                Marshal.ReleaseComObject(defaultFolder);
+                releaseComObject(defaultFolder);
             }
             else
             {
@@ -1222,7 +1234,7 @@ namespace ElvaTia
                     {
                         RDOTaskItem newTask = (RDOTaskItem)item.Move(outlookFolder);
                         newOutlookId = newTask.EntryID;
-                        Marshal.ReleaseComObject(outlookFolder);
+                        releaseComObject(outlookFolder);
                     }
 
                 }
