@@ -1455,7 +1455,7 @@ namespace ElvaTia
             if (t == null)
             {
                 returnString.Append(kProtocolXMLReturnHeader);
-                returnString.Append(kProtocolErrorTaskNotFound);           
+                returnString.AppendFormat(kProtocolErrorTaskNotFound, paramValue);
                 tw.WriteLine(returnString.ToString());
                 return;
             }
