@@ -151,14 +151,26 @@ namespace HybridDSP.Net.HTTP
                 }
 
                 int contentLength = 0;
+                bool expectContinue = false;
                 string header;
                 while ((header = ReadLine(stream)).Length > 0)
                 {
                     int colon = header.IndexOf(':');
-                    if (colon > 0 && header.Substring(0, colon).Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+                    string name = colon > 0 ? header.Substring(0, colon).Trim() : "";
+                    string value = colon > 0 ? header.Substring(colon + 1).Trim() : "";
+                    if (name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
                     {
-                        contentLength = Int32.Parse(header.Substring(colon + 1).Trim());
+                        contentLength = Int32.Parse(value);
                     }
+                    else if (name.Equals("Expect", StringComparison.OrdinalIgnoreCase))
+                    {
+                        expectContinue = value.Equals("100-continue", StringComparison.OrdinalIgnoreCase);
+                    }
+                }
+                if (expectContinue)
+                {
+                    byte[] continueBytes = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                    stream.Write(continueBytes, 0, continueBytes.Length);
                 }
 
                 byte[] body = new byte[contentLength];
