@@ -36,7 +36,6 @@ namespace ElvaTia
 			trayIcon.Text = "ElvaTia";
 			trayIcon.Icon = Icon.FromHandle(Properties.Resources.desktop_sync_app_icon_128x128.GetHicon());
 			trayIcon.ContextMenuStrip = trayMenu;
-			trayIcon.DoubleClick += preferencesMenuItem_Click;
 			trayIcon.Visible = true;
 		}
 
