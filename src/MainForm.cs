@@ -100,6 +100,9 @@ namespace ElvaTia
 			SoftwareUpdate.stopUpdateProcess();
 			trayIcon.Visible = false;
 			Application.Exit();
+			// Under Mono, an Exit while Preferences is open ends only its modal loop: the loop of
+			// Application.Run is ended once it runs again.
+			Application.Idle += delegate { Application.ExitThread(); };
 		}
 	}
 }
