@@ -1,4 +1,6 @@
 using System;
+using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using ElvaTia;
 using Xunit;
@@ -50,6 +52,57 @@ namespace ElvaTia.Tests
                 Assert.Equal(0, copy.recurrence);
                 Assert.Null(copy.outlookId);
             }
+        }
+
+        [Fact]
+        public void AVersion2StoreIsMigratedToVersion5AndTheOldFileRemoved()
+        {
+            string dataHome = Path.Combine(TestSetup.TestHome, "migration");
+            string folder = Path.Combine(dataHome, "Galrorix Todo");
+            if (Directory.Exists(dataHome))
+            {
+                Directory.Delete(dataHome, true);
+            }
+            Directory.CreateDirectory(folder);
+            string v2 = Path.Combine(folder, "GalrorixTodo_v2.sqlitedb");
+            using (SQLiteConnection old = new SQLiteConnection("Data Source=" + v2))
+            {
+                old.Open();
+                new SQLiteCommand("CREATE TABLE contexts(identifier TEXT PRIMARY KEY, name TEXT, mod_date DOUBLE, deleted INTEGER, color TEXT, sort_order INTEGER, outlook_id TEXT, toodledo_id TEXT);" +
+                    "CREATE TABLE lists(identifier TEXT PRIMARY KEY, type INTEGER, name TEXT, mod_date DOUBLE, deleted INTEGER, read_only INTEGER, color TEXT, sort_order INTEGER, outlook_id TEXT, toodledo_id TEXT);" +
+                    "CREATE TABLE tasks(identifier TEXT PRIMARY KEY, list TEXT, context TEXT, priority INTEGER, deleted INTEGER, read_only INTEGER, due_date_has_time INTEGER, due_date DOUBLE, start_date DOUBLE, completion_date DOUBLE, mod_date DOUBLE, mod_id INTEGER, name TEXT, note TEXT, recurrence INTEGER, advanced_recurrence TEXT, tags TEXT, status TEXT, type INTEGER, type_data TEXT, parent TEXT, sort_order INTEGER, outlook_id TEXT, toodledo_id TEXT);" +
+                    "INSERT INTO lists (identifier, type, name) VALUES ('old-list', 0, 'Home');" +
+                    "INSERT INTO tasks (identifier, list, name, due_date) VALUES ('old-task', 'old-list', 'Pay rent', 1796688000);", old).ExecuteNonQuery();
+            }
+
+            // The store's folder follows XDG_DATA_HOME; a second TodoDBManager opens it as a start would.
+            string dataHomeBefore = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            TodoDBManager store;
+            try
+            {
+                store = (TodoDBManager)Activator.CreateInstance(typeof(TodoDBManager), true);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHomeBefore);
+            }
+            // Its finalizer closes a connection that may have been finalised first.
+            GC.SuppressFinalize(store);
+
+            Assert.False(File.Exists(v2));
+            Assert.True(File.Exists(Path.Combine(folder, "GalrorixTodo_v5.sqlitedb")));
+            // allTasks reads the starred, location_alert and expansion_properties columns.
+            Task task = store.allTasks(false).Single();
+            Assert.Equal("old-task", task.identifier);
+            Assert.Equal("Pay rent", task.name);
+            Assert.Equal("Home", store.listForIdentifier(task.todoList).name);
+            Assert.Equal(DateTimeUtils.FromUnixTimeStamp(1796688000), task.dueDate);
+            Notification notification = new Notification();
+            notification.taskId = task.identifier;
+            notification.triggerDate = task.dueDate;
+            Assert.True(store.addNotification(notification));
+            Assert.Equal("old-task", store.notificationForIdentifier(notification.identifier).taskId);
         }
 
         [Fact]
