@@ -227,8 +227,9 @@ namespace ElvaTia
         // Destructor
         ~TodoDBManager()
         {
-            // Closes the shared connection when the singleton is finalised.
-            this.dbConnection.Close();                
+            // Closes the shared connection when the singleton is finalised; Dispose does nothing
+            // when the connection's own finalizer has already run.
+            this.dbConnection.Dispose();
         }
 
   /// <summary>

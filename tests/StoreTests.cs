@@ -87,8 +87,6 @@ namespace ElvaTia.Tests
             {
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHomeBefore);
             }
-            // Its finalizer closes a connection that may have been finalised first.
-            GC.SuppressFinalize(store);
 
             Assert.False(File.Exists(v2));
             Assert.True(File.Exists(Path.Combine(folder, "GalrorixTodo_v5.sqlitedb")));
