@@ -138,6 +138,8 @@ namespace ElvaTia
                     }
                 }
                 
+                SQLiteConnection connection = null;
+                bool upgraded = false;
                 try {
                     
                     // Copy with overwrite false throws if the target already exists. The old file
@@ -146,7 +148,7 @@ namespace ElvaTia
                     
                     // Instantiate the Database
                     DbProviderFactory factory = DbProviderFactories.GetFactory("System.Data.SQLite");
-                    SQLiteConnection connection = (SQLiteConnection)factory.CreateConnection();
+                    connection = (SQLiteConnection)factory.CreateConnection();
                     connection.ConnectionString = "Data Source=" + databasePath;
                     connection.Open();
                     
@@ -183,11 +185,19 @@ namespace ElvaTia
                     }
                     
                     connection.Close();
+                    upgraded = true;
                     System.IO.File.Delete(oldv4DatabasePath);
                     
                 } catch (Exception ex) {
                     Logger.Instance.RecordMessage("Error migrating DB", Log.MessageType.Error);
                     Logger.Instance.RecordMessage(ex, Log.MessageType.Error);
+                    // A half-upgraded copy is not kept: the old file stays, and a new store is created.
+                    if (!upgraded) {
+                        if (connection != null) {
+                            connection.Close();
+                        }
+                        System.IO.File.Delete(databasePath);
+                    }
                 }
             }
         }
@@ -229,7 +239,9 @@ namespace ElvaTia
         {
             // Closes the shared connection when the singleton is finalised; Dispose does nothing
             // when the connection's own finalizer has already run.
-            this.dbConnection.Dispose();
+            if (this.dbConnection != null) {
+                this.dbConnection.Dispose();
+            }
         }
 
   /// <summary>
@@ -965,7 +977,7 @@ namespace ElvaTia
                 try 
                 {                
                     StringBuilder aSB = new StringBuilder();
-                    aSB.AppendFormat("SELECT {0} FROM contexts WHERE sync_id=@sync_id", kDBContextTableRows);
+                    aSB.AppendFormat("SELECT {0} FROM contexts WHERE outlook_id=@sync_id", kDBContextTableRows);
 
                     SQLiteCommand aCommand = new SQLiteCommand(dbConnection);
                     aCommand.CommandText = aSB.ToString();
@@ -2015,8 +2027,8 @@ namespace ElvaTia
                             command.CommandText = "UPDATE notifications SET task_id=@task_id,mod_date=@mod_date,deleted=@deleted,triggerdate=@triggerdate,triggeroffset=@triggeroffset,sound=@sound WHERE identifier=@identifier";                                
 					        SQLiteParameter param = new SQLiteParameter();
 					        command.Parameters.AddWithValue("@task_id", notification.taskId);
-					        // mod_date is always refreshed here, whatever updateModTime says.
-					        command.Parameters.AddWithValue("@mod_date", DateTimeUtils.ToUnixTimeStamp(DateTime.Now.ToUniversalTime()));
+					        // Passing false keeps the notification's own modDate, as updateTask does.
+					        command.Parameters.AddWithValue("@mod_date", DateTimeUtils.ToUnixTimeStamp(updateModTime ? DateTime.Now.ToUniversalTime() : notification.modDate));
 					        command.Parameters.AddWithValue("@deleted", notification.isDeleted);
 					        command.Parameters.AddWithValue("@triggerdate", DateTimeUtils.ToUnixTimeStamp(notification.triggerDate));
 					        command.Parameters.AddWithValue("@triggeroffset", notification.triggerOffset);

@@ -54,16 +54,36 @@ namespace ElvaTia.Tests
             }
         }
 
-        [Fact]
-        public void AVersion2StoreIsMigratedToVersion5AndTheOldFileRemoved()
+        /// <summary>An empty store folder under a data home of its own.</summary>
+        private static string EmptyStoreFolder(string dataHome)
         {
-            string dataHome = Path.Combine(TestSetup.TestHome, "migration");
-            string folder = Path.Combine(dataHome, "Galrorix Todo");
             if (Directory.Exists(dataHome))
             {
                 Directory.Delete(dataHome, true);
             }
-            Directory.CreateDirectory(folder);
+            return Directory.CreateDirectory(Path.Combine(dataHome, "Galrorix Todo")).FullName;
+        }
+
+        /// <summary>The store's folder follows XDG_DATA_HOME; a second TodoDBManager opens it as a start would.</summary>
+        private static TodoDBManager OpenStore(string dataHome)
+        {
+            string dataHomeBefore = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            try
+            {
+                return (TodoDBManager)Activator.CreateInstance(typeof(TodoDBManager), true);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHomeBefore);
+            }
+        }
+
+        [Fact]
+        public void AVersion2StoreIsMigratedToVersion5AndTheOldFileRemoved()
+        {
+            string dataHome = Path.Combine(TestSetup.TestHome, "migration");
+            string folder = EmptyStoreFolder(dataHome);
             string v2 = Path.Combine(folder, "GalrorixTodo_v2.sqlitedb");
             using (SQLiteConnection old = new SQLiteConnection("Data Source=" + v2))
             {
@@ -75,18 +95,7 @@ namespace ElvaTia.Tests
                     "INSERT INTO tasks (identifier, list, name, due_date) VALUES ('old-task', 'old-list', 'Pay rent', 1796688000);", old).ExecuteNonQuery();
             }
 
-            // The store's folder follows XDG_DATA_HOME; a second TodoDBManager opens it as a start would.
-            string dataHomeBefore = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-            TodoDBManager store;
-            try
-            {
-                store = (TodoDBManager)Activator.CreateInstance(typeof(TodoDBManager), true);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHomeBefore);
-            }
+            TodoDBManager store = OpenStore(dataHome);
 
             Assert.False(File.Exists(v2));
             Assert.True(File.Exists(Path.Combine(folder, "GalrorixTodo_v5.sqlitedb")));
@@ -101,6 +110,29 @@ namespace ElvaTia.Tests
             notification.triggerDate = task.dueDate;
             Assert.True(store.addNotification(notification));
             Assert.Equal("old-task", store.notificationForIdentifier(notification.identifier).taskId);
+        }
+
+        [Fact]
+        public void AStoreWhoseUpgradeFailsKeepsTheOldFileAndStartsAWorkingStore()
+        {
+            string dataHome = Path.Combine(TestSetup.TestHome, "failed-migration");
+            string v3 = Path.Combine(EmptyStoreFolder(dataHome), "GalrorixTodo_v3.sqlitedb");
+            using (SQLiteConnection old = new SQLiteConnection("Data Source=" + v3))
+            {
+                old.Open();
+                // The v3 step creates the notifications table, which this file already has.
+                new SQLiteCommand("CREATE TABLE tasks(identifier TEXT PRIMARY KEY, name TEXT);" +
+                    "CREATE TABLE notifications(identifier TEXT PRIMARY KEY);" +
+                    "INSERT INTO tasks (identifier, name) VALUES ('old-task', 'Pay rent');", old).ExecuteNonQuery();
+            }
+
+            TodoDBManager store = OpenStore(dataHome);
+
+            Assert.True(File.Exists(v3));
+            Task task = new Task();
+            task.name = "New task";
+            Assert.True(store.addTask(task, ModId.TodoiPhone));
+            Assert.Equal("New task", store.allTasks(false).Single().name);
         }
 
         [Fact]
