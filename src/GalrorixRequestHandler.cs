@@ -110,8 +110,8 @@ namespace ElvaTia
 
 		/// <summary>
 		/// Parses "a=1&amp;b=2" into {a:1, b:2}. Only keys are URL-decoded, and values stay encoded
-		/// until read. Pieces without exactly one '=' are dropped, and a repeated key makes Add
-		/// throw.
+		/// until read. Pieces without exactly one '=' are dropped, and a repeated key keeps its last
+		/// value.
 		/// </summary>
 		private ParameterDict GetParameters(string parameterPart) {
 			ParameterDict parameters = new ParameterDict();
@@ -119,7 +119,7 @@ namespace ElvaTia
 			foreach (var parameter in parms) {
 				String[] keyValue = parameter.Split(valueSeparators, StringSplitOptions.None);
 				if (keyValue.Count() == 2) {
-					parameters.Add(HttpUtility.UrlDecode(keyValue[0]), keyValue[1]);
+					parameters[HttpUtility.UrlDecode(keyValue[0])] = keyValue[1];
 				}
 			}
 			return parameters;

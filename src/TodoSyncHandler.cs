@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using System.IO;
 using System.Web;
 using System.Reflection;
@@ -974,6 +975,13 @@ namespace ElvaTia
                 // For an update, the existing list is fetched and then overwritten field by field.
                 // Color and sort order are reset when absent.
                 listToSave = TodoDBManager.Instance.listForIdentifier(paramValue);
+                if (listToSave == null)
+                {
+                    returnString.Append(kProtocolXMLReturnHeader);
+                    returnString.Append(kProtocolErrorUpdatingList);
+                    tw.WriteLine(returnString.ToString());
+                    return;
+                }
             }
             
             if (paramValue != null)
@@ -1308,9 +1316,9 @@ namespace ElvaTia
                 // as 0.
                 if (n.triggerOffset != 0.0)
                 {
-                    // The offset is formatted with the current culture and is not HTML-encoded. On
-                    // some locales the decimal separator is a comma.
-                    returnString.AppendFormat("<triggerOffset>{0}</triggerOffset>",n.triggerOffset);
+                    // The offset is not HTML-encoded. Its decimal separator is a dot on every locale,
+                    // as createNotification reads it.
+                    returnString.AppendFormat(CultureInfo.InvariantCulture, "<triggerOffset>{0}</triggerOffset>",n.triggerOffset);
                 }
 
                 if (n.soundName !=null)
@@ -1483,7 +1491,7 @@ namespace ElvaTia
             {
                 try
                 {
-                    ldouble = Convert.ToDouble(paramValue);
+                    ldouble = Convert.ToDouble(paramValue, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using ElvaTia;
 using Xunit;
@@ -96,6 +97,7 @@ namespace ElvaTia.Tests
 
                 Assert.Contains("<result>1</result>", s.Send("method=updateCalendar", "uid=" + food, "title=Food"));
                 Assert.Contains("<title>Food</title>", Item(s.Send("method=getCalendars"), "calendar", food));
+                Assert.Contains("<error id=\"40\">", s.Send("method=updateCalendar", "uid=missing", "title=Ghost"));
                 Assert.Contains("<result>1</result>", s.Send("method=deleteCalendar", "uid=" + travel));
                 Assert.Null(Item(s.Send("method=getCalendars"), "calendar", travel));
             }
@@ -141,6 +143,19 @@ namespace ElvaTia.Tests
 
                 Assert.Contains("<error id=\"61\">Unable to update task.  Task not found: no-such-task</error>",
                     s.Send("method=createNotification", "taskId=no-such-task", "triggerDate=2026-12-20T09:00:00Z"));
+
+                // The offset keeps its dot where the desktop's locale writes numbers with a comma.
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    string third = Phone.Value(s.Send("method=createNotification", "taskId=" + task,
+                        "triggerDate=2026-12-20T09:00:00Z", "triggerOffset=1.5"), "result");
+                    Assert.Contains("<triggerOffset>1.5</triggerOffset>", Item(s.Send("method=getNotifications", "notcomp=1"), "notification", third));
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = null;
+                }
             }
         }
     }
