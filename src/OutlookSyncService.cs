@@ -1399,7 +1399,7 @@ namespace ElvaTia
                     break;
                 case rdoRecurrenceType.olRecursMonthly:
                     Logger.Instance.RecordMessage("Recurring type is Monthly", Log.MessageType.Informational);
-                    if (pattern.DayOfMonth == 1) //Whole months
+                    if (pattern.DayOfMonth == task.dueDate.Day) //Whole months from the due date
                     {
                         if (pattern.Interval > 0)
                         {
@@ -2095,6 +2095,7 @@ namespace ElvaTia
 
                         resultStamp = previousSyncStamp;
                     }
+                    key.Close();
                 }
             }
             catch (Exception e)
@@ -2127,6 +2128,7 @@ namespace ElvaTia
                     nextSyncStamp = ms.ToArray();
                     key.SetValue(TODO_SYNC_STAMP, nextSyncStamp, RegistryValueKind.Binary);
                     ms.Close();
+                    key.Close();
                 }
             }
             catch (Exception e)

@@ -122,13 +122,21 @@ namespace ElvaTia.Tests
             list.name = "Renamed " + name;
             TodoDBManager.Instance.updateList(list);
             TodoDBManager.Instance.deleteTask(StoreTask("Bank " + name).identifier, ModId.TodoiPhone);
-            Edit(outlook => outlook.Descendants("task").Single(t => (string)t.Attribute("subject") == "Shop " + name).Remove());
+            Edit(outlook =>
+            {
+                outlook.Descendants("task").Single(t => (string)t.Attribute("subject") == "Shop " + name).Remove();
+                // Post comes back from Outlook with its monthly recurrence.
+                outlook.Descendants("task").Single(t => (string)t.Attribute("subject") == "Post " + name).SetAttributeValue("lastModificationTime", null);
+            });
 
             Sync();
 
             Assert.Equal("Renamed " + name, (string)OutlookTask("Post " + name).Parent.Attribute("name"));
             Assert.Null(OutlookTask("Bank " + name));
             Assert.True(StoreTask("Shop " + name).isDeleted);
+            Assert.Equal("Every 1 months", StoreTask("Post " + name).advancedRecurrence);
+            Sync();
+            Assert.Equal("22", (string)OutlookTask("Post " + name).Element("recurrence").Attribute("dayOfMonth"));
         }
 
         [Fact]
