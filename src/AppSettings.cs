@@ -43,6 +43,12 @@ namespace ElvaTia
         /// <summary>A dictionary of unpaired devices.</summary>
         private Dictionary<string, System.Threading.Timer> _unpairedDeviceTimers;
 
+        /// <summary>
+        /// Guards the device list, the timers and the devices file: pairing timers fire on pool
+        /// threads while requests and Preferences change the same devices.
+        /// </summary>
+        private readonly object _devicesLock = new object();
+
         /// <summary>The registry key settings are saved under.</summary>
         private RegistryKey appRegistryKey;
 
@@ -78,10 +84,11 @@ namespace ElvaTia
                 
                 // FileMode.Open throws FileNotFoundException on first run. That case is logged as
                 // informational, and the list then starts empty below.
-                Stream stream = File.Open(authorizedDevicesFilePath, FileMode.Open);
-                BinaryFormatter bFormatter = new BinaryFormatter();
-                _deviceList = (List<Device>)bFormatter.Deserialize(stream);
-                stream.Close();
+                using (Stream stream = File.Open(authorizedDevicesFilePath, FileMode.Open))
+                {
+                    BinaryFormatter bFormatter = new BinaryFormatter();
+                    _deviceList = (List<Device>)bFormatter.Deserialize(stream);
+                }
             }
             catch (FileNotFoundException)
             {
@@ -131,6 +138,7 @@ namespace ElvaTia
                         if (rKey != null)
                         {
                             _listenPort = (int)rKey.GetValue("Port");
+                            rKey.Close();
                         }
                     }
                     catch (Exception) { }
@@ -148,7 +156,10 @@ namespace ElvaTia
                     RegistryKey rKey = Registry.CurrentUser;
                     rKey = rKey.CreateSubKey("Software\\Galrorix\\ElvaTia");
                     if (rKey != null)
+                    {
                         rKey.SetValue("Port", _listenPort);
+                        rKey.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -177,6 +188,7 @@ namespace ElvaTia
                     if (rKey != null)
                     {
                         string boolString = (string)rKey.GetValue("ShowSettingsAtLaunch");
+                        rKey.Close();
                         if (boolString.Equals("0"))
                             result = false;
                     }
@@ -197,6 +209,7 @@ namespace ElvaTia
                             rKey.SetValue("ShowSettingsAtLaunch", "0");
                         else
                             rKey.SetValue("ShowSettingsAtLaunch", "1");
+                        rKey.Close();
                     }
                 }
                 catch (Exception ex)
@@ -221,6 +234,7 @@ namespace ElvaTia
                         // The Run entry holds the executable path, so any value other than "0"
                         // means enabled.
                         string boolString = (string)rKey.GetValue("ElvaTia", "0");
+                        rKey.Close();
                         if (!boolString.Equals("0"))
                             result = true;
                     }
@@ -241,6 +255,7 @@ namespace ElvaTia
                             rKey.SetValue("ElvaTia", System.Reflection.Assembly.GetExecutingAssembly().Location);
                         else
                             rKey.DeleteValue("ElvaTia");
+                        rKey.Close();
                     }
                 }
                 catch (Exception ex)
@@ -265,6 +280,7 @@ namespace ElvaTia
                     if (rKey != null)
                     {
                         string boolString = (string)rKey.GetValue("AutoCheckForUpdates");
+                        rKey.Close();
                         if (boolString.Equals("0"))
                             result = false;
                     }
@@ -285,6 +301,7 @@ namespace ElvaTia
                             rKey.SetValue("AutoCheckForUpdates", "0");
                         else
                             rKey.SetValue("AutoCheckForUpdates", "1");
+                        rKey.Close();
                     }
                 }
                 catch (Exception ex)
@@ -312,6 +329,7 @@ namespace ElvaTia
                     if (rKey != null)
                     {
                         result = (string)rKey.GetValue("InstallCode");
+                        rKey.Close();
                     }
                     if (result == null)
                     {
@@ -321,6 +339,7 @@ namespace ElvaTia
                         {
                             result = Guid.NewGuid().ToString("N");
                             rKey2.SetValue("InstallCode", result);
+                            rKey2.Close();
                         }
                     }
 
@@ -351,6 +370,7 @@ namespace ElvaTia
                     if (rKey != null)
                     {
                         result = (string)rKey.GetValue("MDNSIdentifier");
+                        rKey.Close();
                     }
                     if (result == null)
                     {
@@ -360,6 +380,7 @@ namespace ElvaTia
                         {
                             result = Guid.NewGuid().ToString("N");
                             rKey2.SetValue("MDNSIdentifier", result);
+                            rKey2.Close();
                         }
                     }
 
@@ -378,23 +399,26 @@ namespace ElvaTia
         /// </summary>
         public Device getDevice(string deviceUDID, string appID)
         {
-            string stringToLookup = String.Format("{0}:{1}", deviceUDID, appID);
-            for (int i = 0; i < _deviceList.Count; i++)
+            lock (_devicesLock)
             {
-                Device aDevice = _deviceList[i];
-                if (aDevice.deviceID != null && stringToLookup.CompareTo(aDevice.deviceID) == 0)
+                string stringToLookup = String.Format("{0}:{1}", deviceUDID, appID);
+                for (int i = 0; i < _deviceList.Count; i++)
                 {
-                    // we must be updating for an older version.
-                    if (aDevice.devicePasscode == null)
+                    Device aDevice = _deviceList[i];
+                    if (aDevice.deviceID != null && stringToLookup.CompareTo(aDevice.deviceID) == 0)
                     {
-                        // old data will last forever, so we'll add it
-                        addDevice(aDevice);
-                    }
+                        // we must be updating for an older version.
+                        if (aDevice.devicePasscode == null)
+                        {
+                            // old data will last forever, so we'll add it
+                            addDevice(aDevice);
+                        }
 
-                    return aDevice;
+                        return aDevice;
+                    }
                 }
+                return null;
             }
-            return null;
         }
 
 
@@ -405,42 +429,45 @@ namespace ElvaTia
         /// </summary>
         public void addDevice(Device aDevice)
         {
-            aDevice.paringRequested = true;
-            // make sure there's a timer for this device
-            if (_unpairedDeviceTimers.ContainsKey(aDevice.deviceID))
+            lock (_devicesLock)
             {
-                System.Threading.Timer t = _unpairedDeviceTimers[aDevice.deviceID];
-                _unpairedDeviceTimers.Remove(aDevice.deviceID);
-                t.Dispose();
-            }
-
-            System.Threading.TimerCallback callback = new System.Threading.TimerCallback(TimerFired);
-            // Period -1 makes the timer fire once. The device itself is passed as the timer state.
-            System.Threading.Timer newTimer = new System.Threading.Timer(callback, aDevice, kDeviceTimeout, -1);
-            _unpairedDeviceTimers[aDevice.deviceID] = newTimer;
-
-            string stringToLookup = aDevice.deviceID;
-
-            for (int i = 0; i < _deviceList.Count; i++)
-            {
-                Device oldDevice = _deviceList[i];
-                if (oldDevice.deviceID != null && stringToLookup.CompareTo(oldDevice.deviceID) == 0)
+                aDevice.paringRequested = true;
+                // make sure there's a timer for this device
+                if (_unpairedDeviceTimers.ContainsKey(aDevice.deviceID))
                 {
-                    if (DeviceChanged != null)
-                        DeviceChanged(new DeviceChangedArgs(oldDevice));
-                    updateAuthorizedDevices();
-                    return;
+                    System.Threading.Timer t = _unpairedDeviceTimers[aDevice.deviceID];
+                    _unpairedDeviceTimers.Remove(aDevice.deviceID);
+                    t.Dispose();
                 }
+
+                System.Threading.TimerCallback callback = new System.Threading.TimerCallback(TimerFired);
+                // Period -1 makes the timer fire once. The device itself is passed as the timer state.
+                System.Threading.Timer newTimer = new System.Threading.Timer(callback, aDevice, kDeviceTimeout, -1);
+                _unpairedDeviceTimers[aDevice.deviceID] = newTimer;
+
+                string stringToLookup = aDevice.deviceID;
+
+                for (int i = 0; i < _deviceList.Count; i++)
+                {
+                    Device oldDevice = _deviceList[i];
+                    if (oldDevice.deviceID != null && stringToLookup.CompareTo(oldDevice.deviceID) == 0)
+                    {
+                        if (DeviceChanged != null)
+                            DeviceChanged(new DeviceChangedArgs(oldDevice));
+                        updateAuthorizedDevices();
+                        return;
+                    }
+                }
+
+                // The list stores the passed instance. An existing entry with the same ID is kept and
+                // is not replaced.
+                _deviceList.Add(aDevice);
+
+                if (DeviceAdded != null)
+                    DeviceAdded(new DeviceChangedArgs(aDevice));
+
+                updateAuthorizedDevices();
             }
-
-            // The list stores the passed instance. An existing entry with the same ID is kept and
-            // is not replaced.
-            _deviceList.Add(aDevice);
-
-            if (DeviceAdded != null)
-                DeviceAdded(new DeviceChangedArgs(aDevice));
-
-            updateAuthorizedDevices();
         }
 
         /// <summary>
@@ -449,18 +476,21 @@ namespace ElvaTia
         /// </summary>
         public void removeDevice(Device aDevice)
         {
-            string stringToLookup = aDevice.deviceID;
-
-            for (int i = 0; i < _deviceList.Count; i++)
+            lock (_devicesLock)
             {
-                Device oldDevice = _deviceList[i];
-                if (oldDevice.deviceID != null && stringToLookup.Equals(oldDevice.deviceID))
+                string stringToLookup = aDevice.deviceID;
+
+                for (int i = 0; i < _deviceList.Count; i++)
                 {
-                    _deviceList.RemoveAt(i);
-                    if (DeviceRemoved != null)
-                        DeviceRemoved(new DeviceChangedArgs(oldDevice));
-                    updateAuthorizedDevices();
-                    return;
+                    Device oldDevice = _deviceList[i];
+                    if (oldDevice.deviceID != null && stringToLookup.Equals(oldDevice.deviceID))
+                    {
+                        _deviceList.RemoveAt(i);
+                        if (DeviceRemoved != null)
+                            DeviceRemoved(new DeviceChangedArgs(oldDevice));
+                        updateAuthorizedDevices();
+                        return;
+                    }
                 }
             }
         }
@@ -477,33 +507,37 @@ namespace ElvaTia
         /// </summary>
         public void updateAuthorizedDevices()
         {
-            List<Device> devicesToSave = new List<Device>();
-            foreach (Device aDevice in _deviceList)
+            lock (_devicesLock)
             {
-                if (aDevice.devicePasscode != null)
-                    devicesToSave.Add(aDevice);
-            }
-
-            // The authorized devices are saved to a file to get better cross-platform capabilities. On windows, for some reason, we kept getting errors
-            //      when writing to the registry.
-            try
-            {
-                string pathToDataDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                pathToDataDir = Path.Combine(pathToDataDir, "Galrorix Todo");
-                if (!Directory.Exists(pathToDataDir))
+                List<Device> devicesToSave = new List<Device>();
+                foreach (Device aDevice in _deviceList)
                 {
-                    Directory.CreateDirectory(pathToDataDir);
+                    if (aDevice.devicePasscode != null)
+                        devicesToSave.Add(aDevice);
                 }
-                string authorizedDevicesFilePath = Path.Combine(pathToDataDir, "elvatia.data");
-                Stream stream = File.Open(authorizedDevicesFilePath, FileMode.Create);
-                BinaryFormatter bFormatter = new BinaryFormatter();
-                bFormatter.Serialize(stream, devicesToSave);
-                stream.Close();
-            }
-            catch (Exception ex)
-            {
-                Logger.Instance.RecordMessage("Error saving devices", Log.MessageType.Error);
-                Logger.Instance.RecordMessage(ex, Log.MessageType.Error);
+
+                // The authorized devices are saved to a file to get better cross-platform capabilities. On windows, for some reason, we kept getting errors
+                //      when writing to the registry.
+                try
+                {
+                    string pathToDataDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                    pathToDataDir = Path.Combine(pathToDataDir, "Galrorix Todo");
+                    if (!Directory.Exists(pathToDataDir))
+                    {
+                        Directory.CreateDirectory(pathToDataDir);
+                    }
+                    string authorizedDevicesFilePath = Path.Combine(pathToDataDir, "elvatia.data");
+                    using (Stream stream = File.Open(authorizedDevicesFilePath, FileMode.Create))
+                    {
+                        BinaryFormatter bFormatter = new BinaryFormatter();
+                        bFormatter.Serialize(stream, devicesToSave);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Instance.RecordMessage("Error saving devices", Log.MessageType.Error);
+                    Logger.Instance.RecordMessage(ex, Log.MessageType.Error);
+                }
             }
         }
 
@@ -513,22 +547,25 @@ namespace ElvaTia
         /// </summary>
         public void TimerFired(Object stateInfo)
         {
-            Device aDevice = (Device)stateInfo;
-            aDevice.paringRequested = false;
-
-            if (_unpairedDeviceTimers.ContainsKey(aDevice.deviceID))
+            lock (_devicesLock)
             {
-                System.Threading.Timer t = _unpairedDeviceTimers[aDevice.deviceID];
-                _unpairedDeviceTimers.Remove(aDevice.deviceID);
-                t.Dispose();
+                Device aDevice = (Device)stateInfo;
+                aDevice.paringRequested = false;
+
+                if (_unpairedDeviceTimers.ContainsKey(aDevice.deviceID))
+                {
+                    System.Threading.Timer t = _unpairedDeviceTimers[aDevice.deviceID];
+                    _unpairedDeviceTimers.Remove(aDevice.deviceID);
+                    t.Dispose();
+                }
+
+                // double-check we didn't pair before the timer was killed.
+                if (aDevice.devicePasscode == null && aDevice.enteredPasscode == null)
+                    removeDevice(aDevice);
+
+                if (DeviceChanged != null)
+                    DeviceChanged(new DeviceChangedArgs(aDevice));
             }
-
-            // double-check we didn't pair before the timer was killed.
-            if (aDevice.devicePasscode == null && aDevice.enteredPasscode == null)
-                removeDevice(aDevice);
-
-            if (DeviceChanged != null)
-                DeviceChanged(new DeviceChangedArgs(aDevice));
         }
     }
 }

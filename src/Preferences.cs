@@ -142,10 +142,11 @@ namespace ElvaTia
 		/** Delegate methods for AppSetting Current Device changes */
 		private void deviceChanged(DeviceChangedArgs args)
 		{
-			// Device events may be raised off the UI thread; Invoke runs the list update on the UI
-			// thread and waits for it.
+			// Device events may be raised off the UI thread, inside AppSettings' device lock;
+			// BeginInvoke runs the list update on the UI thread without waiting, so a Remove on the
+			// UI thread never waits for that lock while the lock waits for the UI thread.
 			if(deviceListView.InvokeRequired) {
-				deviceListView.Invoke((MethodInvoker)delegate { updateDeviceInList(args.device); });
+				deviceListView.BeginInvoke((MethodInvoker)delegate { updateDeviceInList(args.device); });
 			} else {
 				updateDeviceInList(args.device);
 			}
@@ -154,7 +155,7 @@ namespace ElvaTia
 		private void deviceAdded(DeviceChangedArgs args)
 		{
 			if(deviceListView.InvokeRequired) {
-				deviceListView.Invoke((MethodInvoker)delegate { addDeviceToList(args.device); });
+				deviceListView.BeginInvoke((MethodInvoker)delegate { addDeviceToList(args.device); });
 			} else {
 				addDeviceToList(args.device);
 			}
@@ -163,7 +164,7 @@ namespace ElvaTia
 		private void deviceRemoved(DeviceChangedArgs args)
 		{
 			if(deviceListView.InvokeRequired) {
-				deviceListView.Invoke((MethodInvoker)delegate { removeDeviceFromList(args.device); });
+				deviceListView.BeginInvoke((MethodInvoker)delegate { removeDeviceFromList(args.device); });
 			} else {
 				removeDeviceFromList(args.device);
 			}
@@ -366,9 +367,14 @@ namespace ElvaTia
 		{
 			if((networkComboBox.SelectedIndex == 1) && (networkPort.Text.Length > 0))
 			{
-				// int.Parse runs before Stop, so text that does not parse as an int throws before
-				// the running service is touched.
-				int newPort = int.Parse(networkPort.Text);
+				// The text is checked before Stop, so text that does not parse as an int leaves the
+				// running service untouched.
+				int newPort;
+				if(!int.TryParse(networkPort.Text, out newPort))
+				{
+					MessageBox.Show("The selected port is not a number.  Please choose an alternate port and try again.", "ElvaTia Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					return;
+				}
 
 				// If Start fails below, the service stays stopped with the new Port assigned until
 				// another port is applied.
@@ -413,7 +419,11 @@ namespace ElvaTia
 
 		private void Preferences_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			// Lets the owner know this window is gone when it closes.
+			// Lets the owner know this window is gone when it closes, and stops the device events
+			// that would reach its closed list.
+			AppSettings.sharedInstance.DeviceChanged -= new DeviceChangedHandler(deviceChanged);
+			AppSettings.sharedInstance.DeviceAdded -= new DeviceAddedHandler(deviceAdded);
+			AppSettings.sharedInstance.DeviceRemoved -= new DeviceRemovedHandler(deviceRemoved);
 			ElvaTiaPreferences.Instance.FormWasClosed();
 		}
 
@@ -431,6 +441,11 @@ namespace ElvaTia
 			if(SoftwareUpdate.isUpdateAvailableForVersion(version))
 			{
 				System.Diagnostics.Process.Start(SoftwareUpdate.DOWNLOAD_URL);
+			}
+			else if(SoftwareUpdate.LatestVersion == null)
+			{
+				// The latest version could not be fetched, so nothing is known to be up to date.
+				MessageBox.Show("No Internet Connection", "ElvaTia", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			else{
 				MessageBox.Show("ElvaTia is up to date!", "ElvaTia", MessageBoxButtons.OK, MessageBoxIcon.Information);

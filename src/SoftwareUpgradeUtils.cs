@@ -140,14 +140,14 @@ namespace ElvaTia
             {
                 string host = System.Net.Dns.GetHostName();
                 System.Net.IPHostEntry ip = System.Net.Dns.GetHostEntry(host);
-                bool isLocalAddressOnly = false;
+                bool isLocalAddressOnly = true;
                 for (int i = 0; i < ip.AddressList.Length; i++)
                 {
                     string anAddress = ip.AddressList[i].ToString();
-                    if (anAddress == System.Net.IPAddress.Parse("127.0.0.1").ToString() ||
-                        anAddress == System.Net.IPAddress.Parse("::1").ToString())
+                    if (anAddress != System.Net.IPAddress.Parse("127.0.0.1").ToString() &&
+                        anAddress != System.Net.IPAddress.Parse("::1").ToString())
                     {
-                        isLocalAddressOnly = true;
+                        isLocalAddressOnly = false;
                         break;
                     }
 
